@@ -1,0 +1,110 @@
+using System;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+
+namespace IxveNix
+{
+    /// <summary>
+    /// Mesh file with its materials and shared textures. It is only loaded by reset, so render must
+    /// not run before that.
+    /// </summary>
+    public class RENRINEX_Mesh
+    {
+
+        public String mFileName;
+
+        public Mesh mMesh = null;
+        public Material[] mMeshMaterials;
+        public RENRINEX_Texture[] mMeshTextures = null;
+
+        ExtendedMaterial[] materials = null;
+
+
+        public RENRINEX_Mesh(string newFileName)
+        {
+            mFileName = newFileName;
+        }
+
+        public void reset()
+        {
+            if (mMesh != null)
+                mMesh.Dispose();
+
+            try
+            {
+                // Load the mesh from the specified file
+                mMesh = Mesh.FromFile(System.IO.Directory.GetCurrentDirectory()+"\\mesh\\"+mFileName,
+                  MeshFlags.SystemMemory,
+                  Project.MyDevice, out materials);
+
+                // Materials and textures are built only on the first load; later resets keep them,
+                // including emissive changes made by callers.
+                if (mMeshTextures == null)
+                {
+                    mMeshTextures = new RENRINEX_Texture[materials.Length];
+                    mMeshMaterials = new Material[materials.Length];
+
+                    for (int i = 0; i < materials.Length; i++)
+                    {
+                        // Copy the material
+                        mMeshMaterials[i] = materials[i].Material3D;
+                        // Ambient copies diffuse so that ambient light tints each subset in its
+                        // own colour.
+                        mMeshMaterials[i].Ambient = mMeshMaterials[i].Diffuse;
+
+                        // Set the texture for this material
+                        string name = System.IO.Path.GetFileName(materials[i].TextureFilename);
+                        // Texture lookups go by file name only, so the texture must sit in the
+                        // texture folder whatever path the mesh file gives.
+                        RENRINEX_BaseLevel.mLevelTexHolder.addTexture(name);
+                        mMeshTextures[i] = RENRINEX_BaseLevel.mLevelTexHolder.getTextureHolder(name);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                System.Windows.Forms.MessageBox.Show("Could not load mesh " + mFileName, "Meshfile missing.", System.Windows.Forms.MessageBoxButtons.OK,
+          System.Windows.Forms.MessageBoxIcon.Exclamation);
+            }
+        }
+
+
+        public void render()
+        {
+            for (int i = 0; i < mMeshMaterials.Length; i++)
+            {
+
+                // sonderfall falls transparent
+                ColorValue tempCol = mMeshMaterials[i].DiffuseColor;
+                // Subsets with diffuse alpha below 1 are blended onto what is already drawn and
+                // should be drawn after opaque geometry.
+                if (tempCol.Alpha < 1.0f)
+                {
+                    Material mat;
+                    mat = mMeshMaterials[i];
+                    ColorValue col = mat.DiffuseColor;
+                    mat.DiffuseColor = new ColorValue(col.Red, mat.DiffuseColor.Green, mat.DiffuseColor.Blue, mat.DiffuseColor.Alpha);
+                    Project.MyDevice.Material = mat;
+                    Project.MyDevice.SetTexture(0, mMeshTextures[i].mTexture);
+                    Project.MyDevice.RenderState.DiffuseMaterialSource = ColorSource.Material;
+                    // blend
+                    Project.MyDevice.RenderState.AlphaBlendEnable = true;
+                    Project.MyDevice.RenderState.SourceBlend = Blend.SourceAlpha;
+                    Project.MyDevice.RenderState.DestinationBlend = Blend.DestinationColor;
+                    
+
+                    mMesh.DrawSubset(i);
+                    Project.MyDevice.RenderState.AlphaBlendEnable = false;
+                }
+                else
+                {
+                    Project.MyDevice.Material = mMeshMaterials[i];
+                    Project.MyDevice.SetTexture(0, mMeshTextures[i].mTexture);
+                    mMesh.DrawSubset(i);
+                }
+            }
+        }
+
+
+    }
+}
