@@ -59,7 +59,7 @@ namespace IxveNix
 		public override void update(float elapsedTime, Matrix parentTransformation)
 		{ 
 
-			if (RENRINEX_Game.PlayerPos.Z>position.Z+1000) { mLevel.removeSymbol(this); return; }
+			if (RENRINEX_Game.PlayerPos.Z>position.Z+1000) { mLevel.removePart(this); return; }
 			
 			xAngle+=drX*elapsedTime;
 			yAngle+=drY*elapsedTime;

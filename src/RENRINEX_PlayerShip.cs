@@ -528,7 +528,7 @@ namespace IxveNix {
 					mStopSound3 = mStopSound2;
 					mStopSound2 = mStopSound1;
 					if (mStopSound8 >= 0 && mStopSound8 < mEngineSounds.Count)
-						mEngineSounds[mStopSound3].Stop();
+						mEngineSounds[mStopSound8].Stop();
 					for (int i = 0; i < mEngineSounds.Count; i++)
 						if (newSnd != i && mEngineSounds[i].IsPlaying == true)
 							mStopSound1 = i;
