@@ -3,8 +3,9 @@
  * Framework owns one GraphicsWindow and one Direct3D device, runs the frame loop (move, render,
  * present), resets the device when the window's client size changes and raises the device events.
  * It does not enumerate adapters or display modes, has no settings dialog (only a flag), no real
- * fullscreen mode (ToggleFullscreen maximizes a borderless window), no command line parsing, no
- * hotkeys and no cursor handling; errors are written to standard error instead of a message box.
+ * fullscreen mode (ToggleFullscreen makes the window borderless and screen-sized), no command
+ * line parsing, no hotkeys and no cursor handling; errors are written to standard error instead
+ * of a message box.
  */
 using System;
 using System.Diagnostics;
@@ -105,7 +106,7 @@ namespace Microsoft.Samples.DirectX.UtilityToolkit
         {
         }
 
-        /// <summary>When true, every frame is given an elapsed time of 1/60 s instead of the measured one.</summary>
+        /// <summary>When true, every frame gets an elapsed time of 1/60 s instead of the measured one.</summary>
         public void SetConstantFrameTime(bool isConstant)
         {
             constantFrameTime = isConstant;
