@@ -205,7 +205,7 @@ namespace IxveNix
                         RENRINEX_HighscoreInfo readHighscore = new RENRINEX_HighscoreInfo(line);
 
                         /// if the highscore has been created with a name the save the highscore
-                        if (readHighscore.mName != "")
+                        if (!String.IsNullOrEmpty(readHighscore.mName))
                         {
                             // Lines that produce an empty name are dropped, so blank or malformed
                             // lines never reach the list.
@@ -226,11 +226,10 @@ namespace IxveNix
             int maxScoreIndex = -1;
             while (rawList.Count > 0)
             {
-                // Starting at the last entry means a pass with no score above 0 still takes one
-                // element, so entries with zero or negative scores are kept and the loop always
-                // ends.
+                // Starting below every score means zero and negative scores are ranked too, and a
+                // pass always takes one element, so the loop always ends.
                 maxScoreIndex = rawList.Count - 1;
-                maxScore = 0;
+                maxScore = int.MinValue;
                 for (int i = 0; i < rawList.Count; i++)
                 {
                     // The strict comparison keeps the earliest entry among equal scores, so ties
