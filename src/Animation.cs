@@ -36,12 +36,13 @@ namespace IxveNix
         }
 
         /// <summary>
-        /// Disposes only the animation controller; without a prior reset mRootFrame is null and
-        /// this throws.
+        /// Disposes only the animation controller, which a file without animation data lacks;
+        /// without a prior reset mRootFrame is null and this throws.
         /// </summary>
         public  void Dispose()
         {
-            mRootFrame.AnimationController.Dispose();
+            if (mRootFrame.AnimationController != null)
+                mRootFrame.AnimationController.Dispose();
         }
 
         /// <summary>
@@ -261,11 +262,17 @@ namespace IxveNix
 
                 flags |= MeshFlags.Managed;
             }
+            else
+            {
+                // A smaller device palette falls back to the software palette of 256 matrices.
+                mesh.NumberPaletteEntries = Math.Min(256, mesh.SkinInformation.NumberBones);
+            }
 
             int influences = 0;
             BoneCombination[] boneCombos;
 
             MeshData data = mesh.MeshData;
+            Mesh unblended = data.Mesh;
             // The influences and bone combinations produced here drive VertexBlend and the
             // per-subset palette in drawMeshContainer; NumberAttributes becomes the subset count
             // looped there.
@@ -276,6 +283,8 @@ namespace IxveNix
                 mesh.NumberPaletteEntries,
                 out influences,
                 out boneCombos);
+            // The blended mesh replaces the one that was loaded, which is released here.
+            unblended.Dispose();
 
             mesh.NumberInfluences = influences;
             mesh.SetBones(boneCombos);

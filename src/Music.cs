@@ -3,7 +3,8 @@
  * relative to the working directory without starting it. Callers keep looping music going by
  * calling Update regularly, which stops and replays the track once its position reaches the end.
  * IsPlaying applies the same end check, so a finished track reports as not playing. A failed load
- * shows a warning and leaves the player null.
+ * shows a warning and leaves the player null; every member then does nothing and the track
+ * reports as neither playing nor paused.
  */
 using System;
 using System.Windows.Forms;
@@ -28,9 +29,12 @@ namespace IxveNix
 
         public virtual void Dispose()
         {
-            MyAudio.Stop();
-            MyAudio.Dispose();
-            MyAudio = null;
+            if (MyAudio != null)
+            {
+                MyAudio.Stop();
+                MyAudio.Dispose();
+                MyAudio = null;
+            }
 
             m_Disposed = true;
         }// End Function
@@ -45,24 +49,27 @@ namespace IxveNix
 
         public void Play()
         {
-            MyAudio.Play();
+            if (MyAudio != null)
+                MyAudio.Play();
         }// End Function
 
         public void Stop()
         {
-            MyAudio.Stop();
+            if (MyAudio != null)
+                MyAudio.Stop();
         }// End Function
 
         public void Pause()
         {
-            MyAudio.Pause();
+            if (MyAudio != null)
+                MyAudio.Pause();
         }// End Function
 
         public bool IsPaused
         {
             get
             {
-                return MyAudio.Paused;
+                return MyAudio != null && MyAudio.Paused;
             }
         }// End Function
 
@@ -72,6 +79,8 @@ namespace IxveNix
             {
                 // A track whose position has reached its duration is stopped here, so the result
                 // is false instead of a stale playing state.
+                if (MyAudio == null)
+                    return false;
                 if (MyAudio.CurrentPosition >= MyAudio.Duration)
                     MyAudio.Stop();
                 return MyAudio.Playing;
@@ -82,7 +91,7 @@ namespace IxveNix
         {
             // Only acts once the position has reached the duration, so calling this every frame
             // costs just a position check until the track ends.
-            if (MyAudio.CurrentPosition >= MyAudio.Duration)
+            if (MyAudio != null && MyAudio.CurrentPosition >= MyAudio.Duration)
             {
                 MyAudio.Stop();
                 MyAudio.Play();

@@ -31,7 +31,8 @@ namespace IxveNix
         public static int CurrentWindowWidth = 0;
         public static int CurrentWindowHeight = 0;
         /// <summary>
-        /// Created when the class is first used, but acquired only in OnCreateDevice.
+        /// Created when the class is first used and given its data format by the constructor, but
+        /// acquired only in OnCreateDevice.
         /// </summary>
         public static Microsoft.DirectX.DirectInput.Device Keyboard = new Microsoft.DirectX.DirectInput.Device(SystemGuid.Keyboard);
         /// <summary>
@@ -53,15 +54,17 @@ namespace IxveNix
         public Project(Framework f)
         {
             GameFramework = f;
+            Keyboard.SetDataFormat(DeviceDataFormat.Keyboard);
             
             // Only the first attached controller is used, since the outer loop breaks after one
-            // device; every axis gets a range of -5000 to +5000.
+            // device; every axis gets a range of -5000 to +5000, which is set before the device is
+            // acquired.
             foreach (DeviceInstance dI in Manager.GetDevices(DeviceClass.GameControl, EnumDevicesFlags.AttachedOnly))
             {
                 
                 Joystick = new Microsoft.DirectX.DirectInput.Device(dI.InstanceGuid);
+                Joystick.SetDataFormat(DeviceDataFormat.Joystick);
                 Joystick.Properties.AxisModeAbsolute = true;
-                Joystick.Acquire();
 
                 int[] axis = null;
                 foreach (DeviceObjectInstance d in Joystick.Objects)
@@ -87,6 +90,7 @@ namespace IxveNix
                     axis[axis.Length - 1] = d.Offset;
                     if (axis.Length == 2) break;
                 }
+                Joystick.Acquire();
                 break;
             }
 
@@ -150,6 +154,8 @@ namespace IxveNix
 
            
 
+            // A recreated device replaces the game, so the old game's key handler is removed.
+            if (IxveNix != null) KeyEventCaller -= new KeyEvent(IxveNix.keyHandler);
             IxveNix = new RENRINEX_Game();
             KeyEventCaller += new KeyEvent(IxveNix.keyHandler);
         }

@@ -63,8 +63,8 @@ namespace IxveNix
 
         protected void resetEverything()
         {
-            // Clearing only drops references; GPU resources are freed when their wrappers are
-            // finalized.
+            // Sounds are disposed; the other holders only drop references, and their GPU resources
+            // are freed when their wrappers are finalized.
             mLevelMeshHolder.removeAllMeshes();
             mLevelAnimationHolder.removeAllAnimations();
             mLevelSoundHolder.removeAllSounds();

@@ -131,6 +131,8 @@ namespace IxveNix {
         /// 48 vertices.
         /// </summary>
         private static void createAsteroidBBox() {
+            if (RENRINEX_HeroAsteroid.mBBox != null)
+                RENRINEX_HeroAsteroid.mBBox.Dispose();
             RENRINEX_HeroAsteroid.mBBox = new VertexBuffer(typeof(CustomVertex.PositionOnly), 48,
                 Project.MyDevice, 0, CustomVertex.PositionOnly.Format, Pool.Managed);
             CustomVertex.PositionOnly[] pPts = (CustomVertex.PositionOnly[])RENRINEX_HeroAsteroid.mBBox.Lock(0, 0);
@@ -205,9 +207,16 @@ namespace IxveNix {
         /// <summary>
         /// Textures are loaded from the "texture" folder under the current working directory, so
         /// the process must be started from the game folder. The buffers created here are static
-        /// and shared by all gates.
+        /// and shared by all gates; those of an earlier level are released first.
         /// </summary>
         private static void createGateResources() {
+            if (RENRINEX_Gate.mGateBase != null) {
+                RENRINEX_Gate.mBeamTex.Dispose();
+                RENRINEX_Gate.mGateBaseTex.Dispose();
+                RENRINEX_Gate.mBeamA.Dispose();
+                RENRINEX_Gate.mBeamB.Dispose();
+                RENRINEX_Gate.mGateBase.Dispose();
+            }
             String path = Directory.GetCurrentDirectory() + "\\texture\\" + "engineglow.png";
             RENRINEX_Gate.mBeamTex = TextureLoader.FromFile(Project.MyDevice, path);
             path = Directory.GetCurrentDirectory() + "\\texture\\" + "gatebase.png";

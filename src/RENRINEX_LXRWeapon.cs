@@ -75,7 +75,7 @@ namespace IxveNix
         {
             Project.MyDevice.RenderState.AlphaBlendEnable = true;
             Project.MyDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            Project.MyDevice.RenderState.DestinationBlend = Blend.SourceAlpha;
+            Project.MyDevice.RenderState.DestinationBlend = Blend.InvSourceAlpha;
             Project.MyDevice.RenderState.Lighting = false;
             Project.MyDevice.SetTexture(0, mTexWeapon);
             Project.MyDevice.TextureState[0].ColorOperation = TextureOperation.Modulate;

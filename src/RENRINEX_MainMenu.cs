@@ -613,7 +613,7 @@ namespace IxveNix
 
             // The background is reset before the quads, which get zeroed positions here and are
             // placed on the next update.
-            mLevelBackground.reset(Project.CurrentWindowWidth, Project.CurrentWindowWidth);
+            mLevelBackground.reset(Project.CurrentWindowWidth, Project.CurrentWindowHeight);
 
             /// just store the fake "back" button from the left corner till the selection is from full screen
             CustomVertex.TransformedTextured[] backVerts = (CustomVertex.TransformedTextured[])mBackItem.Lock(0, 0);

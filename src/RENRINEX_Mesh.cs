@@ -5,8 +5,8 @@ using Microsoft.DirectX.Direct3D;
 namespace IxveNix
 {
     /// <summary>
-    /// Mesh file with its materials and shared textures. It is only loaded by reset, so render must
-    /// not run before that.
+    /// Mesh file with its materials and shared textures. It is only loaded by reset, and render
+    /// draws nothing while no mesh is loaded.
     /// </summary>
     public class RENRINEX_Mesh
     {
@@ -63,6 +63,7 @@ namespace IxveNix
             }
             catch (Exception)
             {
+                mMesh = null;
                 System.Windows.Forms.MessageBox.Show("Could not load mesh " + mFileName, "Meshfile missing.", System.Windows.Forms.MessageBoxButtons.OK,
           System.Windows.Forms.MessageBoxIcon.Exclamation);
             }
@@ -71,6 +72,8 @@ namespace IxveNix
 
         public void render()
         {
+            if (mMesh == null)
+                return;
             for (int i = 0; i < mMeshMaterials.Length; i++)
             {
 
@@ -90,7 +93,7 @@ namespace IxveNix
                     // blend
                     Project.MyDevice.RenderState.AlphaBlendEnable = true;
                     Project.MyDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                    Project.MyDevice.RenderState.DestinationBlend = Blend.DestinationColor;
+                    Project.MyDevice.RenderState.DestinationBlend = Blend.InvSourceAlpha;
                     
 
                     mMesh.DrawSubset(i);

@@ -4,7 +4,8 @@
  * every instance builds its buffer on the shared static device, which is tied to the game window's
  * handle at priority level. Play and PlayLoop both stop and rewind a buffer that is already
  * playing, so a repeated call restarts the sound instead of layering it. If loading fails, a
- * warning box is shown and the instance keeps no buffer and no FileName.
+ * warning box is shown and the instance keeps no buffer: it keeps its FileName, plays nothing and
+ * reports as not playing.
  */
 using System;
 using System.Windows.Forms;
@@ -37,6 +38,9 @@ namespace IxveNix
 
         public Sound(string AudioFileName)
         {
+            // FileName is set before loading, so name lookups in SoundHolder also find a sound whose
+            // load failed.
+            FileName = AudioFileName;
             //This loads the sound into DirectSound from the file storage.
             try
             {
@@ -55,10 +59,6 @@ namespace IxveNix
                 MyBuffer = new Microsoft.DirectX.DirectSound.SecondaryBuffer(
                     currentFile,
                     desc, SoundDevice);
-
-                // FileName is set only after the buffer loads, so a failed load leaves it null and
-                // name lookups in SoundHolder never match this instance.
-                FileName = AudioFileName;
             }// End Try
             catch (Exception e)
             {
@@ -69,11 +69,14 @@ namespace IxveNix
 
         public virtual void Dispose()
         {
-            MyBuffer.Stop();
-            MyBuffer.Dispose();
-            // Nulling the field after releasing it means any later call on this instance
-            // dereferences null rather than a released buffer.
-            MyBuffer = null;
+            if (MyBuffer != null)
+            {
+                MyBuffer.Stop();
+                MyBuffer.Dispose();
+                // Nulling the field after releasing it means any later call on this instance does
+                // nothing rather than reach a released buffer.
+                MyBuffer = null;
+            }
 
             isDisposed = true;
         }// End Function
@@ -98,7 +101,8 @@ namespace IxveNix
                 Stop();
             }
 
-            MyBuffer.Play(0, Microsoft.DirectX.DirectSound.BufferPlayFlags.Default);
+            if (MyBuffer != null)
+                MyBuffer.Play(0, Microsoft.DirectX.DirectSound.BufferPlayFlags.Default);
         }// End Function
 
         public void PlayLoop()
@@ -107,11 +111,14 @@ namespace IxveNix
                 Stop();
 
             // Looping repeats until Stop is called, whereas Default in Play plays the buffer once.
-            MyBuffer.Play(0, Microsoft.DirectX.DirectSound.BufferPlayFlags.Looping);
+            if (MyBuffer != null)
+                MyBuffer.Play(0, Microsoft.DirectX.DirectSound.BufferPlayFlags.Looping);
         }// End Function
 
         public void Stop()
         {
+            if (MyBuffer == null)
+                return;
             MyBuffer.Stop();
             // Rewinding to position 0 is what makes the next Play start from the beginning, since
             // stopping alone leaves the play cursor where it halted.
@@ -124,7 +131,7 @@ namespace IxveNix
             get
             {
                 // Reads the buffer status on every access rather than caching it.
-                return MyBuffer.Status.Playing;
+                return MyBuffer != null && MyBuffer.Status.Playing;
             }
         }// End Function
 

@@ -27,13 +27,16 @@ namespace IxveNix
 
             // Removing shifts every later sound down one place, so indices held by callers above
             // this one now point one sound further on.
+            MySounds[index].Dispose();
             MySounds.RemoveAt(index);
             return true;
         }// End Function
 
         public void removeAllSounds()
         {
-            // Empties the list without disposing the sounds' buffers.
+            // Releases every sound's buffer before emptying the list.
+            foreach (Sound sound in MySounds)
+                sound.Dispose();
             MySounds.Clear();
         }
 
@@ -57,8 +60,7 @@ namespace IxveNix
                 }
             }
 
-            // Null means no match, which includes sounds whose load failed and so never got a
-            // FileName.
+            // Null means no match; a sound whose load failed still matches by its FileName.
             return null;
         }// End Function
 

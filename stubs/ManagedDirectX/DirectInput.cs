@@ -61,6 +61,12 @@ namespace Microsoft.DirectX.DirectInput
         ForceFeedbackActuator = 0x1,
     }
 
+    public enum DeviceDataFormat
+    {
+        Keyboard,
+        Joystick,
+    }
+
     public enum ParameterHow
     {
         ById,
@@ -144,6 +150,7 @@ namespace Microsoft.DirectX.DirectInput
     {
         private readonly bool isKeyboard;
         private bool acquired;
+        private DeviceDataFormat? dataFormat;
 
         public Device(Guid deviceGuid)
         {
@@ -156,8 +163,16 @@ namespace Microsoft.DirectX.DirectInput
         public DeviceObjectList Objects { get; private set; }
         public JoystickState CurrentJoystickState { get { return new JoystickState(); } }
 
+        public void SetDataFormat(DeviceDataFormat format)
+        {
+            dataFormat = format;
+        }
+
+        /// <summary>As in DirectInput, a device without a data format cannot be acquired.</summary>
         public void Acquire()
         {
+            if (dataFormat == null)
+                throw new InvalidOperationException("The data format has not been set.");
             if (isKeyboard)
                 KeyboardTracker.Start();
             acquired = true;

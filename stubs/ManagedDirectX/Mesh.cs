@@ -3,7 +3,7 @@
 // It reads DirectX text .x files ("xof 0303txt") for their frames, transform matrices, vertex
 // and face counts and materials. It keeps no geometry and draws nothing, reads no binary or
 // compressed .x files, no skin weights and no animation sets: SkinInformation is never made and
-// the animation controller does nothing.
+// the animation controller, made only for a file with an AnimationSet block, does nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -86,7 +86,8 @@ namespace Microsoft.DirectX.Direct3D
             AllocateHierarchy allocator, LoadUserData userDataLoader)
         {
             Frame first = null, last = null;
-            foreach (XNode node in XFile.Read(filename))
+            List<XNode> top = XFile.Read(filename);
+            foreach (XNode node in top)
             {
                 if (node.Type != "Frame")
                     continue;
@@ -100,7 +101,8 @@ namespace Microsoft.DirectX.Direct3D
             if (first == null)
                 throw new InvalidDataException("No Frame block in " + filename);
 
-            return new AnimationRootFrame(first, new AnimationController());
+            // As in D3DX, a file without animation data gives no controller.
+            return new AnimationRootFrame(first, top.Exists(n => n.Type == "AnimationSet") ? new AnimationController() : null);
         }
 
         private static Frame LoadFrame(XNode node, MeshFlags options, Device device, AllocateHierarchy allocator)
