@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IxveNix;
@@ -108,6 +109,38 @@ namespace RENRINEX.Tests
                 File.WriteAllBytes(Path, mBefore);
             else if (File.Exists(Path))
                 File.Delete(Path);
+        }
+    }
+
+    /// <summary>
+    /// Moves a file of the game folder aside until disposed, and closes the warning boxes that its
+    /// failed load opens.
+    /// </summary>
+    public sealed class MissingFile : IDisposable
+    {
+        private readonly string mPath;
+        private readonly Timer mCloser = new Timer { Interval = 50 };
+        public int BoxesClosed;
+
+        public MissingFile(string folder, string name)
+        {
+            mPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder, name);
+            File.Move(mPath, mPath + ".aside");
+            mCloser.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    box.Close();
+                    BoxesClosed++;
+                }
+            };
+            mCloser.Start();
+        }
+
+        public void Dispose()
+        {
+            mCloser.Dispose();
+            File.Move(mPath + ".aside", mPath);
         }
     }
 }

@@ -39,6 +39,17 @@ namespace RENRINEX.Tests
                 Assert.IsType<RENRINEX_GameLevel>(RENRINEX_Game.CurrentLevel);
                 game.Frame(0.1f);
             }
+
+            // A missing intro track shows its warning, and the intro runs and ends without it.
+            using (MissingFile missing = new MissingFile("sound", "menue_intro.mp3"))
+            using (GameHarness game = new GameHarness())
+            {
+                Assert.Equal(1, missing.BoxesClosed);
+                game.Frames(3, 0.1f);
+                game.Press(Keys.Space);
+                game.Frame(0.2f);
+                Assert.Equal("False", Menu("mIntro"));
+            }
         }
 
         [Fact]

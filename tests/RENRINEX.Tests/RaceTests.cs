@@ -269,6 +269,17 @@ namespace RENRINEX.Tests
                 Assert.Equal(1f, ship.mFuel);
                 Assert.Null(GameHarness.Get(level, "mAfterBurn"));
             }
+
+            // A missing logo sound shows its warning, and the logo is still taken.
+            using (var missing = new MissingFile("sound", "renrinex.wav"))
+            using (var game = new GameHarness())
+            {
+                var level = Race(game, out var ship);
+                Assert.Equal(1, missing.BoxesClosed);
+                level.mSymbols.Add(new RENRINEX_Symbol(ship.position + new Vector3(0f, 0f, 40f), level));
+                game.Frame(0.01f);
+                Assert.Equal(1, numSymbols);
+            }
         }
 
         [Fact]
