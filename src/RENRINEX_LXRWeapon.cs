@@ -88,7 +88,7 @@ namespace IxveNix
             
 
             Project.MyDevice.SetStreamSource(0, mVertWeapon, 0);
-            Project.MyDevice.VertexFormat = CustomVertex.TransformedTextured.Format;
+            Project.MyDevice.VertexFormat = CustomVertex.PositionColoredTextured.Format;
             Project.MyDevice.Transform.World = getTransformationMatrix();
             // Two triangles in a fan make one quad from four vertices.
             Project.MyDevice.DrawPrimitives(PrimitiveType.TriangleFan, 0, 2);

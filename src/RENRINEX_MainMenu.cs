@@ -1690,6 +1690,8 @@ namespace IxveNix
                     break;
                 case 4:
                     RENRINEX_Game.AFTBTN = button;
+                    // The last button completes the setup, so the configuration is saved now.
+                    RENRINEX_Game.storeConfig();
                     break;
             }
         }

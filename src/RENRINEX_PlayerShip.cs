@@ -1086,7 +1086,9 @@ namespace IxveNix {
             if (this.mIsFiring) {
                 if (mLastFired <= 0 && mLaserHeat < MAXHEAT) {
                     this.mShotSound.Play();
-                    mLevel.fire(this.position, this.zAngle);
+                    // The guns turn with the bank, which the weapon takes in radians; zAngle is its
+                    // negative in degrees.
+                    mLevel.fire(this.position, (float)Math.PI * this.mBanking / 180.0f);
                     mLaserHeat += INCHEAT;
 
                     // Heat above 0.5 stretches the gap between shots. For example, heat 0.9 gives

@@ -167,6 +167,22 @@ namespace RENRINEX.Tests
                 Assert.True(ship.mLaserHeat >= ship.MAXHEAT);
                 Assert.Equal(34, fired.Count);
             }
+
+            // Fired while banking, the pair lies along the ship's banked wings.
+            using (var game = new GameHarness())
+            {
+                game.Hold(Keys.Space, false);
+                var level = Race(game, out var ship);
+                game.Hold(Keys.Right, true);
+                game.Frames(4, 0.05f);
+                game.Hold(Keys.Space, true);
+                game.Frame(0.05f);
+                Assert.True(ship.zAngle < -5f);
+                Matrix wings = Matrix.Translation(95f, 0f, 0f) * Matrix.RotationZ((float)Math.PI * ship.zAngle / 180f);
+                Vector3 pair = level.mShots[1].position - level.mShots[0].position;
+                Assert.Equal(wings.M41, pair.X, 2);
+                Assert.Equal(wings.M42, pair.Y, 2);
+            }
         }
 
         [Fact]
