@@ -1,6 +1,6 @@
 /*
  * Keeps loaded Animation objects in a list that callers index or look up by file name.
- * resetGrapchics reloads every entry from disk, and both getAnimation overloads fall back to the
+ * resetGraphics reloads every entry from disk, and both getAnimation overloads fall back to the
  * first entry instead of failing.
  */
 using System;
@@ -25,14 +25,14 @@ namespace IxveNix
 
 
         /// <summary>
-        /// Only records the file name; nothing is loaded until resetGrapchics calls reset.
+        /// Only records the file name; nothing is loaded until resetGraphics calls reset.
         /// </summary>
         public void addAnimation(string FileName)
         {
             MyAnimations.Add(new Animation(FileName));
         }
 
-        public void resetGrapchics()
+        public void resetGraphics()
         {
             for (int i = 0; i < MyAnimations.Count; i++)
             {

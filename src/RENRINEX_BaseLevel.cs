@@ -50,8 +50,8 @@ namespace IxveNix
         /// </summary>
         protected void loadGraphics()
         {
-            mLevelMeshHolder.resetGrapchics();
-            mLevelAnimationHolder.resetGrapchics();
+            mLevelMeshHolder.resetGraphics();
+            mLevelAnimationHolder.resetGraphics();
             mLevelTexHolder.loadGraphics();
         }
        

@@ -24,7 +24,7 @@ namespace IxveNix
             mMeshes.Add(new RENRINEX_Mesh(fileName));
         }
 
-        public void resetGrapchics()
+        public void resetGraphics()
         {
             for (int i = 0; i < mMeshes.Count; i++)
                 mMeshes[i].reset();
