@@ -196,8 +196,7 @@ namespace IxveNix
                     Project.MyDevice.SetTexture(0, mesh.GetTextures()[
                         boneCombos[a].AttributeId]);
 
-                    MeshData data = mesh.MeshData;
-                    data.Mesh.DrawSubset(a);
+                    mesh.MeshData.Mesh.DrawSubset(a);
                 }
             }
             else

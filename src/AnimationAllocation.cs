@@ -42,8 +42,7 @@ namespace IxveNix
 
             for (int a = 0; a < materials.Length; a++)
             {
-                ExtendedMaterial m = materials[a];
-                Material m3d = m.Material3D;
+                Material m3d = materials[a].Material3D;
                 // Ambient takes the diffuse colour, so ambient light tints each material the same
                 // way.
                 m3d.Ambient = m3d.Diffuse;

@@ -214,7 +214,7 @@ namespace IxveNix
                         int pos = inputData.IndexOf('=');
                         string cmd = inputData.Substring(1, pos - 1);
 
-                        string val = inputData.Substring(pos + 1, inputData.Length - pos - 2); ;
+                        string val = inputData.Substring(pos + 1, inputData.Length - pos - 2);
 
                         cmd.ToLower();
 

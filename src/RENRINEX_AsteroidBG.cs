@@ -84,7 +84,7 @@ namespace IxveNix
                 
                     // Consumes one random draw per star, so removing it changes every later random
                     // position.
-                    float notUsed = (float) (mRand.NextDouble() / 2.0f);
+                    mRand.NextDouble();
             }
             mStarBuffer.Unlock();
             

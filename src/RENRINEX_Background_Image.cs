@@ -59,15 +59,15 @@ namespace IxveNix
             verts[0].Tu = 0.0f;  verts[0].Tv = 0.0f;
 
             //Create the top right
-            verts[1].Position   = new Vector4((float)width, 0, 150.0f, 1.0f);
+            verts[1].Position   = new Vector4(width, 0, 150.0f, 1.0f);
             verts[1].Tu = 1.0f; verts[1].Tv = 0.0f;
 
             //Create the bottom right
-            verts[2].Position = new Vector4((float)width, (float)height, 150.0f, 1.0f);
+            verts[2].Position = new Vector4(width, height, 150.0f, 1.0f);
             verts[2].Tu = 1.0f;  verts[2].Tv = 1.0f;
 
             //Create the bottom left
-            verts[3].Position = new Vector4(0, (float)height, 150.0f, 1.0f);
+            verts[3].Position = new Vector4(0, height, 150.0f, 1.0f);
             verts[3].Tu = 0.0f;  verts[3].Tv = 1.0f;
 
             //Unlock the vertex buffer
@@ -88,8 +88,7 @@ namespace IxveNix
         {
             //First thing to do is reset the world matrix so that the image
             //pops up in front of everything else.
-            Matrix id = Matrix.Identity;
-            Project.MyDevice.Transform.World = id;
+            Project.MyDevice.Transform.World = Matrix.Identity;
 
             //Set up for drawing..
             Project.MyDevice.RenderState.Lighting = false;

@@ -77,8 +77,6 @@ namespace IxveNix
 
         protected void resetCamera()
         {
-            // Needs a nonzero window height, or the aspect becomes infinity or NaN.
-            float aspect = (float)Project.CurrentWindowWidth / (float)Project.CurrentWindowHeight;
             RENRINEX_Game.CamPos = new Vector3(0f, 0f, -180f);
             RENRINEX_Game.CamTarget = new Vector3(0f, 0f, 0f);
             RENRINEX_Game.CamUp = new Vector3(0f, 1f, 0f);

@@ -142,7 +142,6 @@ namespace IxveNix {
             // Length of each corner stroke.
             float tl = 40;
 
-            uint BBOXcol = (uint)(Color.FromArgb(255, 255, 255, 255).ToArgb());
             pPts[0].Position = new Vector3(-l, -l, -l);
             pPts[1].Position = new Vector3(-l, -l, -l + tl);
             pPts[2].Position = new Vector3(-l, -l, -l);
@@ -495,10 +494,9 @@ namespace IxveNix {
                 mHud.renderText(2.8f / 64.0f, 24.0f / 60.0f, 3.0f / 60.0f, Color.FromArgb((int)(128*alpha), (int)(255*alpha), (int)(128*alpha)).ToArgb(), mPlayerName);
 
                 mHud.renderText(2.0f / 64.0f, 30.0f / 60.0f, 3.0f / 60.0f,  Color.FromArgb((int)(255*alpha), (int)(255*alpha), (int)(255 * alpha)).ToArgb(), "score");
-                int s = getScore();
                 // The total score is drawn with 8 digits. Each breakdown line below shows count,
                 // points per item and product with 3, 3 and 6 digits.
-                mHud.renderNumber(2.8f / 64.0f, 34.0f / 60.0f, 3.0f / 60.0f, Color.FromArgb((int)(128 * alpha), (int)(128*alpha), (int)(255 * alpha)).ToArgb(), s, 8);
+                mHud.renderNumber(2.8f / 64.0f, 34.0f / 60.0f, 3.0f / 60.0f, Color.FromArgb((int)(128 * alpha), (int)(128*alpha), (int)(255 * alpha)).ToArgb(), getScore(), 8);
 
                 mHud.renderText(4.0f / 64.0f, 38.0f / 60.0f, 1.6f / 60.0f, Color.FromArgb((int)(128*alpha), (int)(128*alpha), (int)(128 * alpha)).ToArgb(), "gates flown through");
                 mHud.renderText(4.0f / 64.0f, 40.0f / 60.0f, 1.6f / 60.0f, Color.FromArgb((int)(128*alpha), (int)(128*alpha), (int)(128 * alpha)).ToArgb(), "missed gates");
@@ -538,7 +536,6 @@ namespace IxveNix {
                 Project.MyDevice.RenderState.DestinationBlend = Microsoft.DirectX.Direct3D.Blend.Zero;
                 Project.MyDevice.RenderState.ZBufferEnable = true;
                 Project.MyDevice.RenderState.Lighting = true;
-                Project.MyDevice.RenderState.ZBufferEnable = true;
                 Project.MyDevice.RenderState.FogEnable = true;
             }
         }
@@ -659,8 +656,7 @@ namespace IxveNix {
                             {
                                 sw.Write(mPlayerName);
                                 sw.Write(";");
-                                int score = getScore();
-                                sw.Write(score);
+                                sw.Write(getScore());
                                 sw.Write(";");
                                 sw.Write(RENRINEX_Game.hitGates);
                                 sw.Write(";");
@@ -697,13 +693,12 @@ namespace IxveNix {
         /// gates and collisions subtract, so the result can be negative.
         /// </summary>
         public static int getScore() {
-            int score =
+            return
                         RENRINEX_Game.hitGates * RENRINEX_Game.hitGatesPoints
                   - RENRINEX_Game.missedGates * RENRINEX_Game.missedGatesPoints
                   + RENRINEX_Game.hitAsteroids * RENRINEX_Game.hitAsteroidsPoints
                   - RENRINEX_Game.collidedAsteroids * RENRINEX_Game.collidedAsteroidsPoints
                   + RENRINEX_Game.numSymbols * RENRINEX_Game.numSymbolsPoints;
-            return score;
         }
 
         public override void handleMessages(IntPtr hWnd, NativeMethods.WindowMessage msg, IntPtr wParam, IntPtr lParam) {

@@ -113,9 +113,9 @@ namespace IxveNix
             this.yAngle += drY * elapsedTime;
             this.zAngle += drZ * elapsedTime;
 
-            this.transformation = Matrix.RotationY((float)Math.PI * (float)this.yAngle / 180.0f);
-            this.transformation *= Matrix.RotationX((float)Math.PI * (float)this.xAngle / 180.0f);
-            this.transformation *= Matrix.RotationZ((float)Math.PI * (float)this.zAngle / 180.0f);
+            this.transformation = Matrix.RotationY((float)Math.PI * this.yAngle / 180.0f);
+            this.transformation *= Matrix.RotationX((float)Math.PI * this.xAngle / 180.0f);
+            this.transformation *= Matrix.RotationZ((float)Math.PI * this.zAngle / 180.0f);
 
             // Scaling is applied after rotation and before translation, so the asteroid spins and
             // scales about its own centre.

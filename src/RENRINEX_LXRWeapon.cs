@@ -84,8 +84,6 @@ namespace IxveNix
             Project.MyDevice.TextureState[0].AlphaOperation = TextureOperation.Modulate;
             Project.MyDevice.TextureState[0].AlphaArgument1 = TextureArgument.Diffuse;
             Project.MyDevice.TextureState[0].AlphaArgument2 = TextureArgument.TextureColor;
-            getTransformationMatrix();
-            
 
             Project.MyDevice.SetStreamSource(0, mVertWeapon, 0);
             Project.MyDevice.VertexFormat = CustomVertex.PositionColoredTextured.Format;

@@ -535,10 +535,8 @@ namespace IxveNix
             // relAspectMult is the window aspect ratio divided by 4:3, so the logo keeps its place
             // beside the items on wider windows. At 1920x1080 it is 1.7778 / 1.3333 = 1.333, and
             // the START logo sits at X = -60 * 1.333 = -80.
-            float aspectCorrection = 1.0f;
-            float relAspectMult = (float)Project.CurrentWindowWidth / (float)Project.CurrentWindowHeight;
+            float relAspectMult = (float)Project.CurrentWindowWidth / Project.CurrentWindowHeight;
             relAspectMult /= 1.3333334f;
-            aspectCorrection = relAspectMult;
             // Any selection cancels a gamepad configuration in progress, so moving the cursor
             // restarts the button query at state 0.
             mConfigState = 0;
@@ -546,34 +544,34 @@ namespace IxveNix
             {
                 case MENUITEMS.START:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = -60 * aspectCorrection;
+                    mLogo.position.X = -60 * relAspectMult;
                     mLogo.position.Y = 67.5f;
                     break;
                 case MENUITEMS.HIGHSCORE:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = -60 * aspectCorrection;
+                    mLogo.position.X = -60 * relAspectMult;
                     // Each step down the list is 5 world units, scaled by the aspect ratio; this
                     // matches the 25-unit spacing of the items set in switchTo.
                     mLogo.position.Y = 67.5f - 5 * relAspectMult;
                     break;
                 case MENUITEMS.HELP:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = -60 * aspectCorrection;
+                    mLogo.position.X = -60 * relAspectMult;
                     mLogo.position.Y = 67.5f - 10 * relAspectMult;
                     break;
                 case MENUITEMS.SETTINGS:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = -60 * aspectCorrection;
+                    mLogo.position.X = -60 * relAspectMult;
                     mLogo.position.Y = 67.5f - 15 * relAspectMult;
                     break;
                 case MENUITEMS.EXIT:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = -60 * aspectCorrection;
+                    mLogo.position.X = -60 * relAspectMult;
                     mLogo.position.Y = 67.5f - 20 * relAspectMult;
                     break;
                 case MENUITEMS.BACK:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = 70 * aspectCorrection;
+                    mLogo.position.X = 70 * relAspectMult;
                     mLogo.position.Y = 67.5f;
                     break;
                 case MENUITEMS.DETAIL:
@@ -581,7 +579,7 @@ namespace IxveNix
                     // The logo X follows the detail level: DETAILMULT from 0.1 to 1.0 maps to -20
                     // + 7 up to -20 + 70 (before aspect correction), so it works as a slider
                     // handle.
-                    mLogo.position.X = -20 + 70 * RENRINEX_Game.DETAILMULT * aspectCorrection;
+                    mLogo.position.X = -20 + 70 * RENRINEX_Game.DETAILMULT * relAspectMult;
                     mLogo.position.Y = 15;
                     // Selecting DETAIL or GAMEPAD saves the configuration. The left and right
                     // detail handlers call selectItem after each change, so every step is stored.
@@ -589,7 +587,7 @@ namespace IxveNix
                     break;
                 case MENUITEMS.GAMEPAD:
                     mLogo.scale = 0.1f;
-                    mLogo.position.X = 60 * aspectCorrection;
+                    mLogo.position.X = 60 * relAspectMult;
                     mLogo.position.Y = -8;
                     RENRINEX_Game.storeConfig();
                     break;
@@ -1443,8 +1441,7 @@ namespace IxveNix
             // element ends up on top.
             Project.MyDevice.RenderState.ZBufferEnable = false;
             Project.MyDevice.RenderState.FogEnable = false;
-            Matrix unit = Matrix.Identity;
-            Project.MyDevice.Transform.World = unit;
+            Project.MyDevice.Transform.World = Matrix.Identity;
 
             /// firstly render the highscore/help images
             Project.MyDevice.SetTexture(0, mDataTex);

@@ -78,16 +78,11 @@ namespace IxveNix
             {
 
                 // sonderfall falls transparent
-                ColorValue tempCol = mMeshMaterials[i].DiffuseColor;
                 // Subsets with diffuse alpha below 1 are blended onto what is already drawn and
                 // should be drawn after opaque geometry.
-                if (tempCol.Alpha < 1.0f)
+                if (mMeshMaterials[i].DiffuseColor.Alpha < 1.0f)
                 {
-                    Material mat;
-                    mat = mMeshMaterials[i];
-                    ColorValue col = mat.DiffuseColor;
-                    mat.DiffuseColor = new ColorValue(col.Red, mat.DiffuseColor.Green, mat.DiffuseColor.Blue, mat.DiffuseColor.Alpha);
-                    Project.MyDevice.Material = mat;
+                    Project.MyDevice.Material = mMeshMaterials[i];
                     Project.MyDevice.SetTexture(0, mMeshTextures[i].mTexture);
                     Project.MyDevice.RenderState.DiffuseMaterialSource = ColorSource.Material;
                     // blend

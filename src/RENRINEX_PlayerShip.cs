@@ -376,10 +376,8 @@ namespace IxveNix {
 					cc = 255;
 
 				// The shield is drawn at the pose saved from the start of the frame.
-				Vector3 p = mOldPosition;
-				float fl = mOldBanking;
-				Matrix wm = Matrix.RotationZ(-fl / 180.0f * (float) Math.PI);
-				wm *= Matrix.Translation(p);
+				Matrix wm = Matrix.RotationZ(-mOldBanking / 180.0f * (float) Math.PI);
+				wm *= Matrix.Translation(mOldPosition);
 
 				Project.MyDevice.Transform.World = wm;
 				Project.MyDevice.RenderState.BlendFactor = Color.FromArgb(cc, cc, cc);
@@ -1107,7 +1105,6 @@ namespace IxveNix {
         }
 
         void calcCamera() {
-			float ASPECT = (float) Project.CurrentWindowWidth / (float)Project.CurrentWindowHeight;
 			// The speed is mapped to a 0..1 range between MINSPEED and MAXAFTSPEED. A higher speed
 			// gives a closer camera, a steeper pitch angle, and a pull-back through en.
 			double perc = (mSpeed - MINSPEED) / (MAXAFTSPEED - MINSPEED);
