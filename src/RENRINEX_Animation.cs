@@ -83,7 +83,7 @@ namespace IxveNix
                 // get the target and the next key
 
                 Vector3 value = new Vector3();
-                Vector3 dummy;
+                Vector3 nextKey;
 
                 // Past the last key both ends of the blend are the last key, so the difference is
                 // zero and the result holds at the last key whatever t is. A curve with no keys
@@ -93,7 +93,7 @@ namespace IxveNix
                     // end of animation
 
                     value = mKeys[mNumKeys - 1];
-                    dummy = value;
+                    nextKey = value;
 
                     // reset keyIndex to
 
@@ -109,27 +109,27 @@ namespace IxveNix
                     // rather than blended toward anything.
                     if (keyIndex == mNumKeys - 1)
                     {
-                        // set dummy to the lastkey
+                        // set nextKey to the last key
 
-                        dummy = mKeys[keyIndex];
+                        nextKey = mKeys[keyIndex];
                     }
                     else
                     {
                         // get next key
 
-                        dummy = mKeys[keyIndex + 1];
+                        nextKey = mKeys[keyIndex + 1];
                     }
                 }
 
                 // interpolate between key and key[i+1]
 
-                float diff = dummy.X - value.X;
+                float diff = nextKey.X - value.X;
                 // This is a linear blend per component, value + (next - value) * t. With t = 0.6
                 // and X going from 2 to 7, the result is 2 + 5 * 0.6 = 5.
                 value.X += (diff * interval);
-                diff = dummy.Y - value.Y;
+                diff = nextKey.Y - value.Y;
                 value.Y += (diff * interval);
-                diff = dummy.Z - value.Z;
+                diff = nextKey.Z - value.Z;
                 value.Z += (diff * interval);
 
                 // return interpolated key
@@ -250,34 +250,34 @@ namespace IxveNix
                         inputData = inputData.Substring(1);
                         inputData = inputData.Substring(0, inputData.Length - 1);
 
-                        int pDot = inputData.IndexOf(',');
+                        int commaPos = inputData.IndexOf(',');
 
                         // A line with fewer than two commas is skipped without adding a key, so
                         // the curve keeps only complete triples.
-                        if (pDot == -1)
+                        if (commaPos == -1)
                         {
                             continue;
                         }
 
-                        string val = inputData.Substring(0, pDot);
+                        string val = inputData.Substring(0, commaPos);
                         Vector3 key = new Vector3();
                         val = val.Replace('.', RENRINEX_Game.KOMMA);
                         key.X = (float)Convert.ToDouble(val);
 
-                        inputData = inputData.Substring(pDot + 1);
+                        inputData = inputData.Substring(commaPos + 1);
 
-                        pDot = inputData.IndexOf(',');
+                        commaPos = inputData.IndexOf(',');
 
-                        if (pDot == -1)
+                        if (commaPos == -1)
                         {
                             continue;
                         }
 
-                        val = inputData.Substring(0, pDot);
+                        val = inputData.Substring(0, commaPos);
                         val = val.Replace('.', RENRINEX_Game.KOMMA);
                         key.Y = (float)Convert.ToDouble(val);
 
-                        inputData = inputData.Substring(pDot + 1);
+                        inputData = inputData.Substring(commaPos + 1);
 
                         // Everything after the second comma is taken as Z.
                         val = inputData;

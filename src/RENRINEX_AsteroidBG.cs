@@ -53,26 +53,26 @@ namespace IxveNix
 
             // Fixed nebula orientation in radians: about 18 degrees around X, -105 around Y and 26
             // around Z.
-            mXRot = (float)Math.PI * 0f / 10f + (float) Math.PI * 0.1f;
-            mYRot = (float)Math.PI * (-7f/12f) + (float) Math.PI * 0;
-            mZRot = (float)Math.PI * (13f / 90f) + (float) Math.PI * 0;
+            mXRot = (float)Math.PI * 0.1f;
+            mYRot = (float)Math.PI * (-7f/12f);
+            mZRot = (float)Math.PI * (13f / 90f);
 
             mRand = new Random();
 
-            float bol = 1000f;
-            // Stars sit on a sphere of radius bol around the origin; the world matrix later moves
+            float radius = 1000f;
+            // Stars sit on a sphere of radius radius around the origin; the world matrix later moves
             // them with the camera so they never get closer.
             mStarBuffer = new VertexBuffer(typeof(CustomVertex.PositionOnly), mNumStars, Project.MyDevice, Usage.WriteOnly | Usage.Points, VertexFormats.Position, Pool.Managed);
             CustomVertex.PositionOnly[] data = (CustomVertex.PositionOnly[])mStarBuffer.Lock(0, 0);
             for (int a = 0; a < mNumStars; a++)
             {
-                // r1 acts as latitude and r2 as longitude, so every point has length bol:
+                // r1 acts as latitude and r2 as longitude, so every point has length radius:
                 // sin(r1)^2 + cos(r1)^2 = 1.
                 float r1 = (float) (mRand.NextDouble() * Math.PI * 2);
                 float r2 = (float) (mRand.NextDouble() * Math.PI * 2);
 
-                float t1 = (float)(Math.Sin(r1) * bol);
-                float t2 = (float)(Math.Cos(r1) * bol);
+                float t1 = (float)(Math.Sin(r1) * radius);
+                float t2 = (float)(Math.Cos(r1) * radius);
 
                 float x = (float)(Math.Cos(r2) * t2);
                 float y = (float)(Math.Sin(r2) * t2);
@@ -448,12 +448,12 @@ namespace IxveNix
                 time += elapsedTime;
                 // The phase advances two cycles per second, shifted by 2*index/mult; with mult 16
                 // that is 0.125 cycles per buoy, so a blink moves down the row.
-                float val = time / 0.5f;
-                val -= 2.0f * mIndex / mMult;
+                float phase = time / 0.5f;
+                phase -= 2.0f * mIndex / mMult;
 
                 // Keeping only the fractional part gives f from 0 to 1; 2-4f is fully lit for f up
                 // to 0.25, fades out by 0.5 and stays dark for the rest.
-                lightValue = val - (int)val;
+                lightValue = phase - (int)phase;
 
                 lightValue = 2 - lightValue * 4;
 

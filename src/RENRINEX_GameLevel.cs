@@ -723,11 +723,11 @@ namespace IxveNix {
         public void createParts(Vector3 position) {
             // Between 8 and 15 fragments are created, since NextDouble() is below 1 and so the
             // random part is 0 to 7.
-            int co = (int)(RENRINEX_Game.Rand.NextDouble() * 8) + 8;
-            for (int i = 0; i < co; i++) {
+            int partCount = (int)(RENRINEX_Game.Rand.NextDouble() * 8) + 8;
+            for (int i = 0; i < partCount; i++) {
                 // The index always stays within 0..Count-1 because NextDouble() never reaches 1.
-                int ind = (int) (RENRINEX_Game.Rand.NextDouble() * this.mPartNames.Count);
-                mParts.Add(new RENRINEX_HeroPart(position, mPartNames[ind], this));
+                int partIndex = (int) (RENRINEX_Game.Rand.NextDouble() * this.mPartNames.Count);
+                mParts.Add(new RENRINEX_HeroPart(position, mPartNames[partIndex], this));
             }
             // Roughly 40% of broken asteroids also drop a symbol at the same spot.
             if (RENRINEX_Game.Rand.NextDouble() < 0.4f) {

@@ -167,15 +167,15 @@ namespace IxveNix
             time += elapsedTime;
 
             /// simulate start lights
-            float tmp = time / 1.0f;
+            float phase = time;
             // The phase advances one unit per second and is offset by 2*mIndex/mMult, so the
             // lights pulse in a staggered wave along the row.
-            tmp -= 2f * mIndex / mMult;
+            phase -= 2f * mIndex / mMult;
 
             // With fractional phase f, 3 - 5f is clamped to [0,1]: f up to 0.4 gives full
             // brightness, which fades to 0 at f = 0.6 and stays dark for the rest of the cycle. A
             // negative phase truncates toward zero, so f is negative and the light clamps to full.
-            lightValue = tmp - (int)tmp;
+            lightValue = phase - (int)phase;
             lightValue = 3 - lightValue * 5;
             if (lightValue < 0) lightValue = 0;
             if (lightValue > 1) lightValue = 1;

@@ -34,10 +34,10 @@ namespace IxveNix
             drY = (float)RENRINEX_Game.Rand.NextDouble() * 55f;
             drZ = (float)RENRINEX_Game.Rand.NextDouble() * 55f;
 
-            float mType = (float)RENRINEX_Game.Rand.NextDouble();
-            if (mType < 0.33f)
+            float type = (float)RENRINEX_Game.Rand.NextDouble();
+            if (type < 0.33f)
                 mMeshName = "HERO_AsteroidA.x";
-            else if (mType < 0.66f)
+            else if (type < 0.66f)
                 mMeshName = "HERO_AsteroidB.x";
             else
                 mMeshName = "HERO_AsteroidC.x";
@@ -79,10 +79,10 @@ namespace IxveNix
                 float distValue = 180.0f * mScale;
                 distValue = distValue * distValue;
  
-                foreach(RENRINEX_LXRWeapon thisElem in mLevel.mShots)
+                foreach(RENRINEX_LXRWeapon shot in mLevel.mShots)
                 {
-                    deltaZ = thisElem.position.Z - this.position.Z;
-                    deltaX = thisElem.position.X - this.position.X;
+                    deltaZ = shot.position.Z - this.position.Z;
+                    deltaX = shot.position.X - this.position.X;
 
                     // Only X and Z are compared, so a shot at any height within the radius counts
                     // as a hit.
@@ -93,7 +93,7 @@ namespace IxveNix
                         // life, five hits destroy the asteroid, and several shots can land in one
                         // frame.
                         mLife -= 10;
-                        thisElem.mDelete = true;
+                        shot.mDelete = true;
                     }
                 }
 

@@ -1533,8 +1533,8 @@ namespace IxveNix
         /// <summary>
         /// method to handle keyboard inputs
         /// </summary>
-        /// <param name="Key">the event arguments from the system keyboard information stuff</param>
-        public override void keyHandler(KeyEventArgs Key, bool down)
+        /// <param name="key">the event arguments from the system keyboard information stuff</param>
+        public override void keyHandler(KeyEventArgs key, bool down)
         {
             // While the gamepad query waits for a button, all keys are ignored, so only the pad
             // can continue the configuration.
@@ -1551,7 +1551,7 @@ namespace IxveNix
                 if (mIntro)
                 {
                     // end intro by pressing space
-                    if (Key.KeyCode == Keys.Space)
+                    if (key.KeyCode == Keys.Space)
                     {
                         // go to animations
                         mTransitionTime = mIntroLength - 0.1f;
@@ -1562,19 +1562,19 @@ namespace IxveNix
                 else
                 {
                     // switch to next menu item key pressed
-                    if (Key.KeyCode == Keys.S || Key.KeyCode == Keys.Down)
+                    if (key.KeyCode == Keys.S || key.KeyCode == Keys.Down)
                     {
                         nextItem();
                     }
                     else
                         // switch to prev menu item key pressed
-                        if (Key.KeyCode == Keys.W || Key.KeyCode == Keys.Up)
+                        if (key.KeyCode == Keys.W || key.KeyCode == Keys.Up)
                     {
                         prevItem();
                     }
                     else
                         // go to next menu queue selected key pressed
-                        if (Key.KeyCode == Keys.Space)
+                        if (key.KeyCode == Keys.Space)
                     {
                         executeMenu();
                     }
@@ -1583,14 +1583,14 @@ namespace IxveNix
                     {
                         // Left and right change the detail level only while the detail item is
                         // selected.
-                        if (Key.KeyCode == Keys.A || Key.KeyCode == Keys.Left)
+                        if (key.KeyCode == Keys.A || key.KeyCode == Keys.Left)
                         {
                             RENRINEX_Game.DETAILMULT -= 0.1f;
                             if (RENRINEX_Game.DETAILMULT < 0.1f)
                                 RENRINEX_Game.DETAILMULT = 0.1f;
                             selectItem(MENUITEMS.DETAIL);
                         }
-                        if (Key.KeyCode == Keys.D || Key.KeyCode == Keys.Right)
+                        if (key.KeyCode == Keys.D || key.KeyCode == Keys.Right)
                         {
                             RENRINEX_Game.DETAILMULT += 0.1f;
                             if (RENRINEX_Game.DETAILMULT > 1.0f)

@@ -575,15 +575,15 @@ namespace IxveNix {
 				// The outro music is chosen once, by score. At 45000 or more it is the last track.
 				// From 30000 up to 45000 it is index 4, from 15000 up to 30000 it is index 3, and
 				// below 15000 it is a random pick among the first three tracks.
-				int ss = RENRINEX_GameLevel.getScore();
+				int score = RENRINEX_GameLevel.getScore();
 				mExtroSound = mExtroMusics[5];
-				if (ss < 45000)
+				if (score < 45000)
 					mExtroSound = mExtroMusics[4];
-				if (ss < 30000)
+				if (score < 30000)
 					mExtroSound = mExtroMusics[3];
-				if (ss < 15000) {
-					int rr = (int) (RENRINEX_Game.Rand.NextDouble() * 3);
-					mExtroSound = mExtroMusics[rr];
+				if (score < 15000) {
+					int track = (int) (RENRINEX_Game.Rand.NextDouble() * 3);
+					mExtroSound = mExtroMusics[track];
 				}
 
 				if (mExtroSound != null)
@@ -693,8 +693,8 @@ namespace IxveNix {
 			if (mIntroSound == null) {
 				// This picks a random intro track. NextDouble is below 1, so the index stays below
 				// Count.
-				int rr = (int) (RENRINEX_Game.Rand.NextDouble() * mIntroMusics.Count);
-				mIntroSound = mIntroMusics[rr];
+				int track = (int) (RENRINEX_Game.Rand.NextDouble() * mIntroMusics.Count);
+				mIntroSound = mIntroMusics[track];
 				if (mIntroSound != null)
 					mIntroSound.Play();
 			}
@@ -1120,7 +1120,7 @@ namespace IxveNix {
 
 			perc = perc * Math.PI / 180;
 
-			float DX = (float) (Math.Cos(perc) * DIST);
+			float DY = (float) (Math.Cos(perc) * DIST);
 			float DZ = position.Z - (float) (Math.Sin(perc) * DIST);
 
 			// Camera shake starts only above MAXSPEED, which only the afterburner reaches, and
@@ -1141,7 +1141,7 @@ namespace IxveNix {
 
 			// Dividing X lets the camera follow sideways moves only in part, and more fully at
 			// high speed. For example, aa 0 divides by 1.35.
-			RENRINEX_Game.CamPos = new Vector3(this.position.X / (1.35f - (aa / 3.2f)) + JX, DX + JY, DZ + JZ - en);
+			RENRINEX_Game.CamPos = new Vector3(this.position.X / (1.35f - (aa / 3.2f)) + JX, DY + JY, DZ + JZ - en);
 			RENRINEX_Game.CamTarget = new Vector3(RENRINEX_Game.CamPos.X, JY, this.position.Z + this.mSpeed * CAMBEFORE + CAMBEFOREBASE + JZ - en);
 			RENRINEX_Game.CamUp = new Vector3(0.0f, 1.0f, 0.0f);
         }
