@@ -21,7 +21,7 @@ namespace IxveNix
                 // explicitly.
                 MyAudio = new Microsoft.DirectX.AudioVideoPlayback.Audio("sound\\"+fileName, false);
             }// End Try
-            catch (Exception e)
+            catch (Exception)
             {
                 MessageBox.Show("could not load music file " + fileName, "musicfile missing.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }

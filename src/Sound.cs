@@ -60,7 +60,7 @@ namespace IxveNix
                     currentFile,
                     desc, SoundDevice);
             }// End Try
-            catch (Exception e)
+            catch (Exception)
             {
                 MessageBox.Show("could not load soundfile " + AudioFileName, "Soundfile missing.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
