@@ -1034,8 +1034,7 @@ namespace IxveNix
                 bool button = false;
                 bool left = false;
                 bool right = false;
-                JoystickState jsState;
-                jsState = Project.Joystick.CurrentJoystickState;
+                JoystickState jsState = Project.Joystick.CurrentJoystickState;
 
                 // ±1250 is the dead zone for the axis values. Positive Y calls nextItem and
                 // negative Y calls prevItem, the same mapping the keyboard uses.
@@ -1655,8 +1654,7 @@ namespace IxveNix
             int button = -1;
             if (Project.Joystick != null)
             {
-                JoystickState jsState;
-                jsState = Project.Joystick.CurrentJoystickState;
+                JoystickState jsState = Project.Joystick.CurrentJoystickState;
                 byte[] b = jsState.GetButtons();
                 // If several buttons are held, the highest index wins.
                 for (int i = 0; i < b.Length; i++)

@@ -344,25 +344,25 @@ namespace IxveNix {
 			// 0.05, gets random flicker that grows with energy, and is spaced more widely at
 			// higher speed.
 			for (int i = 0; i < 20; i++) {
-				Matrix zoomer, transleft;
+				Matrix leftFlame, rightFlame;
 				// dif starts in [0, 0.5 * energy). It is then turned into a scale that starts near
 				// 1.2 and falls with the index. The flicker subtracts from it, so higher energy
 				// gives a more uneven flame.
 				float dif = (float) mRand.NextDouble() * 0.5f * mEnergy;
 				dif = 1.2f - i * scs - (1.0f - i * scs) * dif;
-				zoomer = Matrix.Scaling(dif, dif, dif);
-				transleft = zoomer;
+				leftFlame = Matrix.Scaling(dif, dif, dif);
+				rightFlame = leftFlame;
 
-				zoomer *= Matrix.Translation(-10.23f, -1.9f, -15.0f - i * 3.0f * (this.mSpeed + 0.3f));
-				transleft *= Matrix.Translation(10.23f, -1.9f, -15.0f - i * 3.0f * (this.mSpeed + 0.3f));
+				leftFlame *= Matrix.Translation(-10.23f, -1.9f, -15.0f - i * 3.0f * (this.mSpeed + 0.3f));
+				rightFlame *= Matrix.Translation(10.23f, -1.9f, -15.0f - i * 3.0f * (this.mSpeed + 0.3f));
 
-				zoomer *= this.getTransformationMatrix();
-				transleft *= this.getTransformationMatrix();
+				leftFlame *= this.getTransformationMatrix();
+				rightFlame *= this.getTransformationMatrix();
 
-				Project.MyDevice.Transform.World = zoomer;
+				Project.MyDevice.Transform.World = leftFlame;
 				Project.MyDevice.DrawPrimitives(PrimitiveType.TriangleFan, 0, 2);
 
-				Project.MyDevice.Transform.World = transleft;
+				Project.MyDevice.Transform.World = rightFlame;
 				Project.MyDevice.DrawPrimitives(PrimitiveType.TriangleFan, 0, 2);
 			}
         }
@@ -371,16 +371,16 @@ namespace IxveNix {
 			if (mCollisionWait > 0) {
 				// Shield brightness is the remaining wait times 3 times 255, capped at 255. For
 				// example, a wait of 0.2 gives 153. It fades out over the last third of a second.
-				int cc = (int) (mCollisionWait * 3.0f * 255.0f);
-				if (cc > 255)
-					cc = 255;
+				int brightness = (int) (mCollisionWait * 3.0f * 255.0f);
+				if (brightness > 255)
+					brightness = 255;
 
 				// The shield is drawn at the pose saved from the start of the frame.
 				Matrix wm = Matrix.RotationZ(-mOldBanking / 180.0f * (float) Math.PI);
 				wm *= Matrix.Translation(mOldPosition);
 
 				Project.MyDevice.Transform.World = wm;
-				Project.MyDevice.RenderState.BlendFactor = Color.FromArgb(cc, cc, cc);
+				Project.MyDevice.RenderState.BlendFactor = Color.FromArgb(brightness, brightness, brightness);
 				// render the mesh
 				mShield.render();
 			}
@@ -423,13 +423,13 @@ namespace IxveNix {
 			foreach (RENRINEX_HeroAsteroid a in mLevel.mAsteroids) {
 				// The hit test is a circle in X/Z only, with radius 150 times the asteroid scale.
 				// Height is ignored. Squared distances are compared, so no square root is needed.
-				float rr = 150.0f * a.mScale;
-				rr *= rr;
+				float distValue = 150.0f * a.mScale;
+				distValue *= distValue;
 
 				float dz = a.position.Z - this.position.Z;
 				float dx = a.position.X - this.position.X;
-				float dd = dz * dz + dx * dx;
-				if (dd < rr) {
+				float sqrDist = dz * dz + dx * dx;
+				if (sqrDist < distValue) {
 					// A bigger asteroid gives a longer shield and stun time. For example, scale 1
 					// gives 0.4 s.
 					mCollisionWait = 0.4f * a.mScale;
@@ -1002,8 +1002,7 @@ namespace IxveNix {
             mMoveLeft = false; mMoveRight = false; mIncSpeed = false; mDecSpeed = false; mIsFiring = false;
 
             if (Project.Joystick != null) {
-                JoystickState js;
-                js = Project.Joystick.CurrentJoystickState;
+                JoystickState js = Project.Joystick.CurrentJoystickState;
                 if (js.X < -1250)
                     mMoveLeft = true;
                 if (js.X > 1250)
@@ -1106,9 +1105,9 @@ namespace IxveNix {
 
         void calcCamera() {
 			// The speed is mapped to a 0..1 range between MINSPEED and MAXAFTSPEED. A higher speed
-			// gives a closer camera, a steeper pitch angle, and a pull-back through en.
+			// gives a closer camera, a steeper pitch angle, and a larger pullBack.
 			double perc = (mSpeed - MINSPEED) / (MAXAFTSPEED - MINSPEED);
-			float aa = (float)perc;
+			float speedRatio = (float)perc;
 			float DIST = CAMDISTMIN + CAMDISTDELTA * (1 - (float)perc);
 
 			perc *= CAMDEGREERANGE;
@@ -1125,24 +1124,24 @@ namespace IxveNix {
 
 			// Camera shake starts only above MAXSPEED, which only the afterburner reaches, and
 			// grows to CAMMAXJITTER at MAXAFTSPEED.
-			float jl = this.mSpeed - MAXSPEED;
-			if (jl < 0)
-				jl = 0;
-            jl /= MAXAFTSPEED - MAXSPEED;
-			jl *= CAMMAXJITTER;
+			float jitter = this.mSpeed - MAXSPEED;
+			if (jitter < 0)
+				jitter = 0;
+            jitter /= MAXAFTSPEED - MAXSPEED;
+			jitter *= CAMMAXJITTER;
 
-			float JX = jl * (float)mRand.NextDouble();
-			float JY = jl * (float)mRand.NextDouble();
-			float JZ = jl * (float)mRand.NextDouble();
+			float JX = jitter * (float)mRand.NextDouble();
+			float JY = jitter * (float)mRand.NextDouble();
+			float JZ = jitter * (float)mRand.NextDouble();
 
-			float en = 0.0f;
-			if (aa > MINENERGY)
-				en = CAMBACK * (aa - MINENERGY);
+			float pullBack = 0.0f;
+			if (speedRatio > MINENERGY)
+				pullBack = CAMBACK * (speedRatio - MINENERGY);
 
 			// Dividing X lets the camera follow sideways moves only in part, and more fully at
-			// high speed. For example, aa 0 divides by 1.35.
-			RENRINEX_Game.CamPos = new Vector3(this.position.X / (1.35f - (aa / 3.2f)) + JX, DY + JY, DZ + JZ - en);
-			RENRINEX_Game.CamTarget = new Vector3(RENRINEX_Game.CamPos.X, JY, this.position.Z + this.mSpeed * CAMBEFORE + CAMBEFOREBASE + JZ - en);
+			// high speed. For example, speedRatio 0 divides by 1.35.
+			RENRINEX_Game.CamPos = new Vector3(this.position.X / (1.35f - (speedRatio / 3.2f)) + JX, DY + JY, DZ + JZ - pullBack);
+			RENRINEX_Game.CamTarget = new Vector3(RENRINEX_Game.CamPos.X, JY, this.position.Z + this.mSpeed * CAMBEFORE + CAMBEFOREBASE + JZ - pullBack);
 			RENRINEX_Game.CamUp = new Vector3(0.0f, 1.0f, 0.0f);
         }
     }
