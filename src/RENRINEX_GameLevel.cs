@@ -216,9 +216,9 @@ namespace IxveNix {
                 RENRINEX_Gate.mBeamB.Dispose();
                 RENRINEX_Gate.mGateBase.Dispose();
             }
-            String path = Directory.GetCurrentDirectory() + "\\texture\\" + "engineglow.png";
+            String path = Directory.GetCurrentDirectory() + "\\texture\\engineglow.png";
             RENRINEX_Gate.mBeamTex = TextureLoader.FromFile(Project.MyDevice, path);
-            path = Directory.GetCurrentDirectory() + "\\texture\\" + "gatebase.png";
+            path = Directory.GetCurrentDirectory() + "\\texture\\gatebase.png";
             RENRINEX_Gate.mGateBaseTex = TextureLoader.FromFile(Project.MyDevice, path);
             RENRINEX_Gate.mBeamA = new VertexBuffer(typeof(CustomVertex.PositionColoredTextured),4,
                 Project.MyDevice, 0, CustomVertex.PositionColoredTextured.Format, Pool.Managed);

@@ -55,7 +55,7 @@ namespace IxveNix
 
                 // For example, a name of GateHit.wav resolves to the current directory plus
                 // \sound\GateHit.wav, so the path depends on the working directory at load time.
-                string currentFile = Directory.GetCurrentDirectory() + "\\"+"sound"+"\\" + AudioFileName;
+                string currentFile = Directory.GetCurrentDirectory() + "\\sound\\" + AudioFileName;
                 MyBuffer = new Microsoft.DirectX.DirectSound.SecondaryBuffer(
                     currentFile,
                     desc, SoundDevice);
